@@ -1,0 +1,31 @@
+using UnityEngine;
+using UnityStandardAssets.ImageEffects;
+
+namespace UnityStandardAssets.ImageEffects
+{
+	public enum TweakMode34
+	{
+		Basic,
+		Complex,
+	}
+	public enum HDRBloomMode
+	{
+		Auto,
+		On,
+		Off,
+	}
+	/// <summary>
+	/// Explicit values pin these numbers even if the members are reordered.
+	/// </summary>
+	public enum BloomScreenBlendMode
+	{
+		Screen = 0,
+		Add = 1,
+	}
+	public enum LensflareStyle34
+	{
+		Ghosting = 0,
+		Anamorphic = 1,
+		Combined = 2,
+	}
+}
