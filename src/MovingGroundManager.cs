@@ -7,10 +7,11 @@ public class MovingGroundManager : MonoBehaviour
     public int maxLine = 5;
 
     public void ReachLine(Line line) {
-        // Passing the middle line moves the rearmost line five widths ahead and rotates the array,
-        // so lines stays ordered back to front.
+        // Passing the middle line moves the rearmost line five widths ahead, re-rolls its ground and
+        // rotates the array, so lines stays ordered back to front.
         if(line.Equals(lines[2])) {
             lines[0].transform.position += new Vector3(1, 0, 0) * width * 5;
+            lines[0].ReDecorate();
             var temp = lines[0];
             lines[0] = lines[1];
             lines[1] = lines[2];

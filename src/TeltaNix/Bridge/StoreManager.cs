@@ -337,7 +337,7 @@ namespace TeltaNix.Bridge
             }
             else
             {
-                if(p.productType == IAP_Type.Non_Consommable)
+                if(p.productType == ProductType.NON_CONSUMABLE)
                 {
                     SaveNonConsumableTransaction(productId);
                     return true;

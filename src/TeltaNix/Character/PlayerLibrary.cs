@@ -112,6 +112,7 @@ namespace TeltaNix.Character
                 {
                     player.SetActive(true);
                     currentActive = player;
+                    activeIndex = i;
                 }
                 else
                 {

@@ -69,7 +69,7 @@ namespace TeltaNix.Character
 
         public void OpenPreview()
         {
-            player = PlayerLibrary.instance.currentActive;
+            player = PlayerLibrary.instance.GetPreviewPlayer();
             UpdatePreview(player);
 
             // 开启动画

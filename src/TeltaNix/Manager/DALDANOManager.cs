@@ -52,7 +52,7 @@ namespace TeltaNix.Manager {
         private const string rateConfirmKey = "RATECONFIRM";
         private const string rateCancelKey = "RATECANCEL";
 
-        private const string HOST = "https://diffuse-host.example/";
+        public const string HOST = "https://diffuse-host.example/";
         private const string ANDROID_TAG = "android";
         private const string IOS_TAG = "iOS";
 
@@ -80,6 +80,9 @@ namespace TeltaNix.Manager {
             }
             if (AudioPlayer.IsInstanceExists) {
                 AudioPlayer.instance.PlayMusic();
+            }
+            if (settings != null && settings.enableDiffuse) {
+                PrepareDiffuse();
             }
         }
 
@@ -129,14 +132,16 @@ namespace TeltaNix.Manager {
                 byte[] data = FileStreamHelper.ReadBytes(filePath);
                 Texture2D texture = new Texture2D(2, 2);
                 texture.LoadImage(data);
-                return Sprite.Create(texture, new Rect(0f, 0f, texture.width, texture.height), new Vector2(0.5f, 0.5f));
+                Sprite sprite = Sprite.Create(texture, new Rect(0f, 0f, texture.width, texture.height), new Vector2(0.5f, 0.5f));
+                callback(sprite);
+                return sprite;
             }
             return null;
         }
 
         private void PrepareDiffuse () {
             string url = string.Empty;
-            url = HOST + ANDROID_TAG + "/" + configFileName;
+            url = settings.diffuseHost + ANDROID_TAG + "/" + configFileName;
             if (!url.Equals(string.Empty) && WWWManager.IsInstanceExists) {
                 // Download config
                 WWWManager.instance.RequestText(url, (bool success, object body) => {

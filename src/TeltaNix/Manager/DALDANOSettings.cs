@@ -12,6 +12,7 @@ namespace TeltaNix.Manager {
 
         [Header("Diffuse")]
         public string marketUrl;
+        public string diffuseHost = DALDANOManager.HOST;
 
         [Header("Switchers")]
         public string SERVICE_UNAVAILABLE = "SERVICE_UNAVAILABLE";
