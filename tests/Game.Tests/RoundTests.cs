@@ -130,8 +130,7 @@ public class RoundTests : GameTest
     public void FlyingPenguinFallingBelowTheWorldIsAWin()
     {
         EnterGame();
-        FlyingPenguin penguin = Object.Instantiate(Find<Penguin>() ?? Find<Spawner>().sphere.GetComponent<Penguin>()).flyingPenguin;
-        penguin = Object.Instantiate(penguin);
+        FlyingPenguin penguin = Object.Instantiate(Find<Spawner>().sphere.GetComponent<Penguin>().flyingPenguin);
         penguin.transform.position = new Vector3(0f, -4f, 8f);
         penguin.GetComponent<Rigidbody>().velocity = new Vector3(1f, 0f, 0f);
         Engine.Run(0.5f);
