@@ -110,11 +110,6 @@ namespace UnityEngine
             return RequestScene(scenes.First(s => s.Value.Key == name).Key);
         }
 
-        internal static string SceneName(int index)
-        {
-            return scenes.ContainsKey(index) ? scenes[index].Key : string.Empty;
-        }
-
         private static void LoadScene(int index, AsyncOperation operation)
         {
             objects.Where(o => o.transform.parent == null && !o.dontDestroyOnLoad).ToList().ForEach(DestroyNow);

@@ -47,7 +47,6 @@ namespace UnityEngine
         }
 
         public Transform transform { get { return (Transform) components[0]; } }
-        public GameObject gameObject { get { return this; } }
         public bool activeSelf { get; private set; }
         public bool activeInHierarchy { get { return activeSelf && (transform.parent == null || transform.parent.gameObject.activeInHierarchy); } }
 
@@ -152,12 +151,6 @@ namespace UnityEngine
         {
             get { return parentValue == null ? localPosition : parentValue.position + localPosition; }
             set { localPosition = parentValue == null ? value : value - parentValue.position; }
-        }
-
-        public Quaternion rotation
-        {
-            get { return localRotation; }
-            set { localRotation = value; }
         }
 
         public void SetParent(Transform newParent, bool worldPositionStays)

@@ -40,7 +40,6 @@ namespace UnityEngine.SceneManagement
     public struct Scene
     {
         public int buildIndex;
-        public string name;
     }
 
     public static class SceneManager
@@ -51,7 +50,7 @@ namespace UnityEngine.SceneManagement
 
         public static Scene GetActiveScene()
         {
-            return new Scene { buildIndex = Engine.activeScene, name = Engine.SceneName(Engine.activeScene) };
+            return new Scene { buildIndex = Engine.activeScene };
         }
     }
 }
