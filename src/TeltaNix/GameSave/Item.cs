@@ -32,10 +32,7 @@ namespace TeltaNix.GameSave
         {
             this.active = active;
             PlayerDataManager.instance.GetUserPref(id + ACTIVE_SUFFIX).value = active ? 1 : 0;
-            if (OnItemUpdated != null)
-            {
-                OnItemUpdated(this);
-            }
+            Updated();
         }
 
         public void TryUnlock()
@@ -51,6 +48,11 @@ namespace TeltaNix.GameSave
             locked = false;
             PlayerDataManager.instance.GetUserPref(id + UNLOCKED_SUFFIX).value = 1;
             PlayerDataManager.instance.SaveData();
+            Updated();
+        }
+
+        private void Updated()
+        {
             if (OnItemUpdated != null)
             {
                 OnItemUpdated(this);
