@@ -2,6 +2,7 @@
 // would hold them, loads scene 0, then reads typed commands as a player's taps:
 //   wait S                    runs S seconds of frames
 //   Type.Method [argument]    calls that public method of the live script of that type
+// StoreManager.OnTransactionUpdated is refused: it is the billing side's report, not a tap.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -53,6 +54,7 @@ public static class Program
             Engine.Run(float.Parse(words[1], CultureInfo.InvariantCulture));
             return;
         }
+        if (words[0] == "StoreManager.OnTransactionUpdated") throw new ArgumentException("refused: only the billing side reports a transaction");
         string[] names = words[0].Split('.');
         Type type = names.Length == 2 ? typeof(GameManager).Assembly.GetTypes().FirstOrDefault(t => t.Name == names[0]) : null;
         if (type == null) throw new ArgumentException("unknown command " + words[0]);

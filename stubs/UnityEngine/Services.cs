@@ -75,7 +75,8 @@ namespace UnityEngine
             request = client.GetAsync(url);
         }
 
-        public bool isDone { get { return request.IsCompleted; } }
+        /// <summary>Frames run faster than the clock, so the reply is waited for here, bounded by the client's timeout.</summary>
+        public bool isDone { get { return Task.WaitAny(request) == 0; } }
 
         public string error
         {

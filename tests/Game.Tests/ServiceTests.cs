@@ -145,6 +145,16 @@ public class ServiceTests : GameTest
         Assert.Equal("The service is unavailable.", TipsManager.instance.tipsText.text);
     }
 
+    [Fact]
+    public void StartRefusesATypedTransactionReport()
+    {
+        Console.SetIn(new StringReader("StoreManager.OnTransactionUpdated 0|" + PRODUCT));
+        string printed = Printed(Program.Main);
+        Assert.Contains("error: refused: only the billing side reports a transaction", printed);
+        Assert.DoesNotContain("Purchase complete.", printed);
+        Assert.Equal(0f, PlayerDataManager.instance.GetUserPref(PRODUCT).value);
+    }
+
     [Theory]
     [InlineData("0", "Purchase complete.", true, 1f)]
     [InlineData("1", "Purchase failed.", false, 0f)]
@@ -200,14 +210,16 @@ public class ServiceTests : GameTest
             Environment.SetEnvironmentVariable("DIFFUSE_HOST", server.url);
             Boot();
             string cache = Application.persistentDataPath;
-            Wait(() => File.Exists(Path.Combine(cache, "icon2.png")) && File.Exists(Path.Combine(cache, "image2.png")));
-            Assert.True(File.Exists(Path.Combine(cache, "prime.json")));
+            Engine.Run(2f);
+            Assert.True(File.Exists(Path.Combine(cache, "prime.json")) && File.Exists(Path.Combine(cache, "image2.png")));
             Sprite icon = null, image = null;
             DALDANOManager.instance.LoadDiffuseThumb(sprite => icon = sprite);
             Assert.Equal(11, icon.texture.width);
             Assert.Contains("OpenURL market://app1", Printed(DALDANOManager.instance.OpenDiffuse));
             DALDANOManager.instance.LoadDiffuseImage(sprite => image = sprite);
             Assert.Equal(22, image.texture.height);
+            Assert.Contains("OpenURL market://app2", Printed(DALDANOManager.instance.OpenDiffuse));
+            Assert.Contains("OpenURL market://app1", Printed(DALDANOManager.instance.OpenDiffuse));
         }
     }
 
@@ -219,7 +231,7 @@ public class ServiceTests : GameTest
             Boot();
             bool? result = null;
             WWWManager.instance.RequestText(server.url + "missing", (ok, body) => result = ok);
-            Wait(() => result != null);
+            Engine.Run(1f);
             Assert.False(result);
             Assert.Equal(3, server.misses);
         }
@@ -308,16 +320,6 @@ public class ServiceTests : GameTest
     }
 
     /// <summary>Steps frames while a request crosses the network.</summary>
-    private static void Wait(Func<bool> condition)
-    {
-        for (int i = 0; i < 2000 && !condition(); i++)
-        {
-            Engine.Step();
-            Thread.Sleep(5);
-        }
-        Assert.True(condition());
-    }
-
     /// <summary>Serves the diffuse config and its images on 127.0.0.1; anything else is not found.</summary>
     private sealed class TestServer : IDisposable
     {
