@@ -211,7 +211,8 @@ public class ServiceTests : GameTest
             Boot();
             string cache = Application.persistentDataPath;
             Engine.Run(2f);
-            Assert.True(File.Exists(Path.Combine(cache, "prime.json")) && File.Exists(Path.Combine(cache, "image2.png")));
+            Assert.True(File.Exists(Path.Combine(cache, "icon2.png")) && File.Exists(Path.Combine(cache, "image2.png")));
+            Assert.True(File.Exists(Path.Combine(cache, "prime.json")));
             Sprite icon = null, image = null;
             DALDANOManager.instance.LoadDiffuseThumb(sprite => icon = sprite);
             Assert.Equal(11, icon.texture.width);
@@ -319,7 +320,6 @@ public class ServiceTests : GameTest
         Assert.Equal("NO_SUCH_KEY", LocalizationManager.instance.GetLocalizedValue("NO_SUCH_KEY"));
     }
 
-    /// <summary>Steps frames while a request crosses the network.</summary>
     /// <summary>Serves the diffuse config and its images on 127.0.0.1; anything else is not found.</summary>
     private sealed class TestServer : IDisposable
     {
