@@ -23,7 +23,7 @@ public class SlowMotion : Singleton<SlowMotion> {
         float progress = timer / duration;
         var v = curves[runningIndex].Evaluate(progress);
         Time.timeScale = v;
-        timer += Time.fixedDeltaTime;
+        timer += Time.unscaledDeltaTime;
     }
 
     public void Run(int index, float duration) {

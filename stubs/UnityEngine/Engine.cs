@@ -45,6 +45,7 @@ namespace UnityEngine
 
         public static void Step()
         {
+            Time.unscaledDeltaTime = FrameTime;
             Time.deltaTime = FrameTime * Time.timeScale;
             Time.time += Time.deltaTime;
             Physics.Step(Time.deltaTime);
@@ -93,6 +94,7 @@ namespace UnityEngine
             activeScene = -1;
             Time.time = 0f;
             Time.timeScale = 1f;
+            Time.fixedDeltaTime = 0.02f;
             Random.InitState(1);
             PlayerPrefs.DeleteAll();
             Physics.contacts.Clear();

@@ -175,6 +175,8 @@ public class RoundTests : GameTest
     public void SlowMotionFollowsItsCurveAndRefusesASecondRun()
     {
         EnterGame();
+        // A physics step apart from the frame time must not change how long the curve plays.
+        Time.fixedDeltaTime = 0.01f;
         SlowMotion.instance.Run(0, 1f);
         Engine.Run(0.4f);
         Assert.Equal(0.2f, Time.timeScale, 2);
