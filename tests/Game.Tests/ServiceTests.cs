@@ -210,8 +210,7 @@ public class ServiceTests : GameTest
             Environment.SetEnvironmentVariable("DIFFUSE_HOST", server.url);
             Boot();
             string cache = Application.persistentDataPath;
-            Engine.Run(2f);
-            Assert.True(File.Exists(Path.Combine(cache, "icon2.png")) && File.Exists(Path.Combine(cache, "image2.png")));
+            Until(() => File.Exists(Path.Combine(cache, "icon2.png")) && File.Exists(Path.Combine(cache, "image2.png")), 2f);
             Assert.True(File.Exists(Path.Combine(cache, "prime.json")));
             Sprite icon = null, image = null;
             DALDANOManager.instance.LoadDiffuseThumb(sprite => icon = sprite);
