@@ -1,5 +1,4 @@
 using UnityEngine;
-using TeltaNix.Utils;
 
 public class Club : MonoBehaviour {
 	public float adjustValue;
@@ -76,10 +75,10 @@ public class Club : MonoBehaviour {
 
 				Penguin p = collider.GetComponent<Penguin>();
 				if (p != null) {
-					Singleton<PlayerController>.instance.roundEnded = true;
+					PlayerController.instance.roundEnded = true;
 					Vector3 pos = collider.transform.position;
 					Destroy (collider.gameObject);
-					FlyingPenguin fp = (FlyingPenguin)Instantiate (p.flyingPenguin);
+					FlyingPenguin fp = Instantiate (p.flyingPenguin);
 					if (fp != null) {
 						fp.transform.position = pos;
 						fp.transform.up = v_xy;
@@ -87,12 +86,12 @@ public class Club : MonoBehaviour {
 						fp.SetRotateScale (scoreF * 5);
 					}
 
-					Singleton<CameraRig>.instance.SetTarget (fp.transform);
+					CameraRig.instance.SetTarget (fp.transform);
 					ParticleSystem par;
 					// A score of 0.8 or more needs y between 0.3 and 0.6.
 					if (scoreF >= 0.8f) {
 						Handheld.Vibrate ();
-						Singleton<SlowMotion>.instance.Run (0, 3f * scoreF);
+						SlowMotion.instance.Run (0, 3f * scoreF);
 						if (audioSource != null) {
 							audioSource.clip = heavyHitClip;
 							audioSource.pitch = 1;
@@ -109,14 +108,14 @@ public class Club : MonoBehaviour {
 						}
 						if (scoreF >= 0.5f && vec.y >= 0) {
 							Handheld.Vibrate ();
-							Singleton<SlowMotion>.instance.Run (1, 2f * scoreF);
+							SlowMotion.instance.Run (1, 2f * scoreF);
 							par = greatParticle;
 						} else
 							par = goodParticle;
 					}
 
 					Vector2 pos_rand = Random.insideUnitSphere;
-					ParticleSystem ps = (ParticleSystem)Instantiate (par, Singleton<CameraRig>.instance.particleSpawnPoint);
+					ParticleSystem ps = Instantiate (par, CameraRig.instance.particleSpawnPoint);
 					ps.transform.localPosition = new Vector3(pos_rand.x,pos_rand.y,0)/2;
 					// Only the first penguin found is launched, and the miss sound is skipped.
 					return;
