@@ -28,7 +28,7 @@ public class Spawner : MonoBehaviour
         // camera follows it.
         var direction = new Vector3(Random.Range(20, 50), Random.Range(5, 25), 0);
         var instance = GameObject.Instantiate(testPrefab, transform);
-        instance.transform.localPosition = Vector3.zero; ;
+        instance.transform.localPosition = Vector3.zero;
         instance.transform.up = direction;
         instance.GetComponent<Rigidbody>().velocity = direction;
         CameraRig.instance.SetTarget(instance.transform);
