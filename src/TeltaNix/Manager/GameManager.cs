@@ -229,7 +229,7 @@ namespace TeltaNix.Manager {
             } else {
                 var progressStars = int.Parse(progress.Substring(level - 1, 1));
                 if (progressStars < stars) {
-                    var progressLeft = new StringBuilder(progress.Substring(0, GameManager.instance.level - 1)).Append(stars);
+                    var progressLeft = new StringBuilder(progress.Substring(0, level - 1)).Append(stars);
                     if (progress.Length != level) {
                         progressLeft.Append(progress.Substring(level));
                     }
