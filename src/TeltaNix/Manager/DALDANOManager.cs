@@ -140,8 +140,7 @@ namespace TeltaNix.Manager {
         }
 
         private void PrepareDiffuse () {
-            string url = string.Empty;
-            url = settings.diffuseHost + ANDROID_TAG + "/" + configFileName;
+            string url = settings.diffuseHost + ANDROID_TAG + "/" + configFileName;
             if (!url.Equals(string.Empty) && WWWManager.IsInstanceExists) {
                 // Download config
                 WWWManager.instance.RequestText(url, (bool success, object body) => {
@@ -300,12 +299,12 @@ namespace TeltaNix.Manager {
                 LoadingScreen.instance.ShowLoadingScreen(null, string.Empty);
             }
             var asyncLoad = SceneManager.LoadSceneAsync(sceneName);
-            var lt = Time.time;
+            var startTime = Time.time;
             while (!asyncLoad.isDone) {
                 yield return null;
             }
             if (showLoading && LoadingScreen.IsInstanceExists) {
-                LoadingScreen.instance.OnSceneLoaded(Time.time - lt);
+                LoadingScreen.instance.OnSceneLoaded(Time.time - startTime);
             } else if (SceneLoaded != null) {
                 SceneLoaded();
             }
@@ -315,14 +314,14 @@ namespace TeltaNix.Manager {
         public void LoadSceneById (int id, bool showLoading = false, bool showAds = false) {
             if (showAds && AdsManager.IsInstanceExists && AdsManager.instance.IsInterstitialAdReady(0)) {
                 AdsManager.instance.ShowInterstitialAd((bool success) => {
-                    StartCoroutine(LoadMenuSceneByIdAsync(id, showLoading));
+                    StartCoroutine(LoadSceneByIdAsync(id, showLoading));
                 }, 0);
             } else {
-                StartCoroutine(LoadMenuSceneByIdAsync(id, showLoading));
+                StartCoroutine(LoadSceneByIdAsync(id, showLoading));
             }
         }
 
-        private IEnumerator LoadMenuSceneByIdAsync (int id, bool showLoading) {
+        private IEnumerator LoadSceneByIdAsync (int id, bool showLoading) {
             if (AdsManager.IsInstanceExists) {
                 AdsManager.instance.HideNativeAd(0);
                 AdsManager.instance.HideBannerAd(0);
@@ -331,12 +330,12 @@ namespace TeltaNix.Manager {
                 LoadingScreen.instance.ShowLoadingScreen(null, string.Empty);
             }
             var asyncLoad = SceneManager.LoadSceneAsync(id);
-            var lt = Time.time;
+            var startTime = Time.time;
             while (!asyncLoad.isDone) {
                 yield return null;
             }
             if (showLoading && LoadingScreen.IsInstanceExists) {
-                LoadingScreen.instance.OnSceneLoaded(Time.time - lt);
+                LoadingScreen.instance.OnSceneLoaded(Time.time - startTime);
             } else if (SceneLoaded != null) {
                 SceneLoaded();
             }
